@@ -11,7 +11,7 @@ namespace Melralia.ERPU.China
 {
     public class DefaultBrowser
     {
-        private static string xmlFilePath = Application.StartupPath + @"\ChooseGwBrowser.xml";
+        private static string xmlFilePath = Path.Combine(Application.StartupPath, "ChooseGwBrowser.xml");
         private static FileInfo fileInfo;
 
         public static string GetDefaultBrowser() 
