@@ -51,31 +51,31 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     Range cell = cells[i];
                     w.WriteStartElement("", "Style", ss);
-                    w.WriteAttributeString("ID", ss, "s" + i);
+                    w.WriteAttributeString("ss", "ID", ss, "s" + i);
                     if (cell.Borders.LineStyle != null)
                     {
                         w.WriteStartElement("", "Borders", ss);
                         foreach (string position in new[] { "Left", "Top", "Right", "Bottom" })
                         {
                             w.WriteStartElement("", "Border", ss);
-                            w.WriteAttributeString("Position", ss, position);
-                            w.WriteAttributeString("LineStyle", ss, cell.Borders.LineStyle.ToString().Substring(2));
-                            w.WriteAttributeString("Weight", ss, "1");
-                            w.WriteAttributeString("Color", ss, Html(cell.Borders.Color));
+                            w.WriteAttributeString("ss", "Position", ss, position);
+                            w.WriteAttributeString("ss", "LineStyle", ss, cell.Borders.LineStyle.ToString().Substring(2));
+                            w.WriteAttributeString("ss", "Weight", ss, "1");
+                            w.WriteAttributeString("ss", "Color", ss, Html(cell.Borders.Color));
                             w.WriteEndElement();
                         }
                         w.WriteEndElement();
                     }
                     w.WriteStartElement("", "Font", ss);
-                    w.WriteAttributeString("Size", ss, Convert.ToString(cell.Style.Font.Size, CultureInfo.InvariantCulture));
-                    w.WriteAttributeString("Color", ss, Html(cell.Font.Color));
-                    w.WriteAttributeString("Bold", ss, cell.Font.Bold ? "1" : "0");
+                    w.WriteAttributeString("ss", "Size", ss, Convert.ToString(cell.Style.Font.Size, CultureInfo.InvariantCulture));
+                    w.WriteAttributeString("ss", "Color", ss, Html(cell.Font.Color));
+                    w.WriteAttributeString("ss", "Bold", ss, cell.Font.Bold ? "1" : "0");
                     w.WriteEndElement();
                     if (cell.Interior.Color != null)
                     {
                         w.WriteStartElement("", "Interior", ss);
-                        w.WriteAttributeString("Color", ss, Html(cell.Interior.Color));
-                        w.WriteAttributeString("Pattern", ss, "Solid");
+                        w.WriteAttributeString("ss", "Color", ss, Html(cell.Interior.Color));
+                        w.WriteAttributeString("ss", "Pattern", ss, "Solid");
                         w.WriteEndElement();
                     }
                     w.WriteEndElement();
@@ -83,21 +83,21 @@ namespace Microsoft.Office.Interop.Excel
                 w.WriteEndElement();
 
                 w.WriteStartElement("", "Worksheet", ss);
-                w.WriteAttributeString("Name", ss, "Sheet1");
+                w.WriteAttributeString("ss", "Name", ss, "Sheet1");
                 w.WriteStartElement("", "Table", ss);
                 foreach (KeyValuePair<int, SortedDictionary<int, Range>> row in sheet.Cells.Rows)
                 {
                     w.WriteStartElement("", "Row", ss);
-                    w.WriteAttributeString("Index", ss, row.Key.ToString());
+                    w.WriteAttributeString("ss", "Index", ss, row.Key.ToString());
                     foreach (KeyValuePair<int, Range> column in row.Value)
                     {
                         object value = column.Value.Value;
                         TypeCode type = value == null ? TypeCode.Empty : Type.GetTypeCode(value.GetType());
                         w.WriteStartElement("", "Cell", ss);
-                        w.WriteAttributeString("Index", ss, column.Key.ToString());
-                        w.WriteAttributeString("StyleID", ss, "s" + cells.IndexOf(column.Value));
+                        w.WriteAttributeString("ss", "Index", ss, column.Key.ToString());
+                        w.WriteAttributeString("ss", "StyleID", ss, "s" + cells.IndexOf(column.Value));
                         w.WriteStartElement("", "Data", ss);
-                        w.WriteAttributeString("Type", ss, type >= TypeCode.SByte && type <= TypeCode.Decimal ? "Number" : "String");
+                        w.WriteAttributeString("ss", "Type", ss, type >= TypeCode.SByte && type <= TypeCode.Decimal ? "Number" : "String");
                         w.WriteString(Convert.ToString(value, CultureInfo.InvariantCulture));
                         w.WriteEndElement();
                         w.WriteEndElement();
