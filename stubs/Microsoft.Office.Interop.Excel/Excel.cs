@@ -85,6 +85,7 @@ namespace Microsoft.Office.Interop.Excel
                 w.WriteStartElement("", "Worksheet", ss);
                 w.WriteAttributeString("ss", "Name", ss, "Sheet1");
                 w.WriteStartElement("", "Table", ss);
+                int style = 0; // the cells in the order of their styles above
                 foreach (KeyValuePair<int, SortedDictionary<int, Range>> row in sheet.Cells.Rows)
                 {
                     w.WriteStartElement("", "Row", ss);
@@ -95,7 +96,7 @@ namespace Microsoft.Office.Interop.Excel
                         TypeCode type = value == null ? TypeCode.Empty : Type.GetTypeCode(value.GetType());
                         w.WriteStartElement("", "Cell", ss);
                         w.WriteAttributeString("ss", "Index", ss, column.Key.ToString());
-                        w.WriteAttributeString("ss", "StyleID", ss, "s" + cells.IndexOf(column.Value));
+                        w.WriteAttributeString("ss", "StyleID", ss, "s" + style++);
                         w.WriteStartElement("", "Data", ss);
                         w.WriteAttributeString("ss", "Type", ss, type >= TypeCode.SByte && type <= TypeCode.Decimal ? "Number" : "String");
                         w.WriteString(Convert.ToString(value, CultureInfo.InvariantCulture));

@@ -33,11 +33,6 @@ namespace Melralia.ERPU.China.Tests
             return dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
         }
 
-        private static string[] Select(string query)
-        {
-            return DBHelper.GetDataTable(query).Rows.Cast<DataRow>().Select(r => string.Join(",", r.ItemArray)).ToArray();
-        }
-
         [Fact]
         public void GetEnvSet_GivesTheStoredCode_Else000()
         {
@@ -92,7 +87,7 @@ namespace Melralia.ERPU.China.Tests
 
             Assert.False(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), new[] { "CD_COMPANY", "EXC_TITLE" }));
             Assert.False(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), Columns(dt)));
-            Assert.Empty(Select("SELECT CD_EXC FROM MA_EXC WHERE EXC_TITLE = 'J11'"));
+            Assert.Empty(DBHelper.GetDataTable("SELECT CD_EXC FROM MA_EXC WHERE EXC_TITLE = 'J11'").Rows);
         }
 
         [Fact]
