@@ -76,6 +76,7 @@ namespace Melralia.ERPU.China.Tests
 
             Assert.True(ChinaSign.GetDecision("E_J7", "HR"));
             Assert.False(ChinaSign.GetDecision("E_J7", "FI"));
+            Assert.False(ChinaSign.GetDecision("E_J7_NONE", "HR"));
         }
 
         [Fact]

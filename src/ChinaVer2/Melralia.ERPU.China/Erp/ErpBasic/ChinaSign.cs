@@ -42,7 +42,7 @@ namespace Melralia.ERPU.China
 
             dt = DBHelper.GetDataTable(strSql);
 
-            return dt.Rows[0][strColumn].ToString() == "002" ? true : false;
+            return dt.Rows.Count > 0 && dt.Rows[0][strColumn].ToString() == "002" ? true : false;
         }
         #endregion
 
