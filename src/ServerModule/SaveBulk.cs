@@ -288,7 +288,7 @@ namespace Melralia.ERPU.China
                             {
                                 try
                                 {
-                                    createCommand.CommandText = $@"SELECT {bulkUpdateTableCreateStatement} INTO ##bulkUpdateTable FROM {saveBulkModel.TableName} WHERE 1 = 0";
+                                    createCommand.CommandText = $@"SELECT {bulkUpdateTableCreateStatement} INTO #bulkUpdateTable FROM {saveBulkModel.TableName} WHERE 1 = 0";
                                     createCommand.ExecuteNonQuery();
                                 }
                                 catch (Exception ex)
@@ -301,7 +301,7 @@ namespace Melralia.ERPU.China
 
                             using (SqlBulkCopy sqlBulkCopyUpdate = new SqlBulkCopy(sqlConnection, SqlBulkCopyOptions.Default, sqlTransaction))
                             {
-                                sqlBulkCopyUpdate.DestinationTableName = "##bulkUpdateTable";
+                                sqlBulkCopyUpdate.DestinationTableName = "#bulkUpdateTable";
                                 sqlBulkCopyUpdate.BulkCopyTimeout = 0;
                                 sqlBulkCopyUpdate.BatchSize = 50000;
 
@@ -325,7 +325,7 @@ namespace Melralia.ERPU.China
                             {
                                 try
                                 {
-                                    updateCommand.CommandText = $"UPDATE T1 SET {bulkUpdateSetStatement} FROM {saveBulkModel.TableName} T1 INNER JOIN ##bulkUpdateTable T2 ON {bulkUpdateWhereStatement}; DROP TABLE ##bulkUpdateTable;";
+                                    updateCommand.CommandText = $"UPDATE T1 SET {bulkUpdateSetStatement} FROM {saveBulkModel.TableName} T1 INNER JOIN #bulkUpdateTable T2 ON {bulkUpdateWhereStatement}; DROP TABLE #bulkUpdateTable;";
                                     updateCommand.ExecuteNonQuery();
                                 }
                                 catch (Exception ex)
@@ -361,7 +361,7 @@ namespace Melralia.ERPU.China
                             {
                                 try
                                 {
-                                    createCommand.CommandText = $@"SELECT {bulkUpdateTableCreateStatement} INTO ##bulkUpdateTable FROM {saveBulkModel.TableName} WHERE 1 = 0";
+                                    createCommand.CommandText = $@"SELECT {bulkUpdateTableCreateStatement} INTO #bulkUpdateTable FROM {saveBulkModel.TableName} WHERE 1 = 0";
                                     createCommand.ExecuteNonQuery();
                                 }
                                 catch (Exception ex)
@@ -373,7 +373,7 @@ namespace Melralia.ERPU.China
 
                             using (SqlBulkCopy sqlBulkCopyUpdate = new SqlBulkCopy(sqlConnection, SqlBulkCopyOptions.Default, sqlTransaction))
                             {
-                                sqlBulkCopyUpdate.DestinationTableName = "##bulkUpdateTable";
+                                sqlBulkCopyUpdate.DestinationTableName = "#bulkUpdateTable";
                                 sqlBulkCopyUpdate.BulkCopyTimeout = 0;
                                 sqlBulkCopyUpdate.BatchSize = 50000;
 
@@ -399,7 +399,7 @@ namespace Melralia.ERPU.China
                             {
                                 try
                                 {
-                                    updateCommand.CommandText = $"DELETE T1 FROM {saveBulkModel.TableName} T1 INNER JOIN ##bulkUpdateTable T2 ON {bulkUpdateWhereStatement}; DROP TABLE ##bulkUpdateTable;";
+                                    updateCommand.CommandText = $"DELETE T1 FROM {saveBulkModel.TableName} T1 INNER JOIN #bulkUpdateTable T2 ON {bulkUpdateWhereStatement}; DROP TABLE #bulkUpdateTable;";
                                     updateCommand.ExecuteNonQuery();
                                 }
                                 catch (Exception ex)

@@ -1,5 +1,8 @@
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Melralia.Common.Forms.Global;
 using Melralia.Common.Repository;
 using Xunit;
@@ -140,6 +143,41 @@ namespace Melralia.ERPU.China.Tests
             Assert.Equal(14, D.GetString(saved.Rows[0]["DTS_UPDATE"]).Length);
             Assert.Equal("TESTER", saved.Rows[1]["ID_INSERT"]);
             Assert.Equal(14, D.GetString(saved.Rows[1]["DTS_INSERT"]).Length);
+        }
+
+        [Fact]
+        public async Task SaveUseBulk_TwoClientsUpdatingAtOnce_NeitherWaitsForTheOther()
+        {
+            DBHelper.GetDataTable("INSERT INTO MA_EXC (CD_COMPANY, EXC_TITLE, CD_EXC) VALUES ('1000', 'J13_LOCKED', '001'), ('1000', 'J13_FREE', '001')");
+            SaveBulkModelCollection Update(string title)
+            {
+                DataTable dt = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
+                dt.Rows.Add("1000", title, "001");
+                dt.AcceptChanges();
+                dt.Rows[0]["CD_EXC"] = "002";
+                SaveBulkModelCollection models = new SaveBulkModelCollection();
+                models.Add(new SaveBulkModel { TableName = "MA_EXC", SaveDataTable = dt, UpdateTableColumns = Columns(dt), UpdateTablePKColumns = new[] { "CD_COMPANY", "EXC_TITLE" } });
+                return models;
+            }
+
+            using (SqlConnection other = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=NEOE;User ID=NEOE;Password=neoe"))
+            {
+                other.Open();
+                SqlTransaction locking = other.BeginTransaction();
+                new SqlCommand("UPDATE MA_EXC SET CD_EXC = '001' WHERE EXC_TITLE = 'J13_LOCKED'", other, locking).ExecuteNonQuery();
+
+                // the first save waits for the locked row, in the middle of its transaction (the stand-in's PostgreSQL shows it waiting)
+                Task<bool> first = Task.Run(() => SaveBulk.SaveUseBulk(Update("J13_LOCKED")));
+                while (!first.IsCompleted && DBHelper.GetDataTable("SELECT 1 FROM pg_stat_activity WHERE wait_event_type = 'Lock'").Rows.Count == 0)
+                    Thread.Sleep(50);
+                Task<bool> second = Task.Run(() => SaveBulk.SaveUseBulk(Update("J13_FREE")));
+                bool secondDone = await Task.WhenAny(second, Task.Delay(5000)) == second;
+                locking.Rollback();
+
+                Assert.True(secondDone);
+                Assert.True(await first && await second);
+            }
+            Assert.Equal(2, DBHelper.GetDataTable("SELECT 1 FROM MA_EXC WHERE EXC_TITLE IN ('J13_LOCKED', 'J13_FREE') AND CD_EXC = '002'").Rows.Count);
         }
     }
 }
