@@ -64,11 +64,11 @@ namespace Melralia.ERPU.China
                     return;
                 }
 
-                Microsoft.Office.Interop.Excel.Application CallExcel = new Microsoft.Office.Interop.Excel.Application();
+                Microsoft.Office.Interop.Excel.Application xlApp = new Microsoft.Office.Interop.Excel.Application();
 
                 object misValue = System.Reflection.Missing.Value;
 
-                Microsoft.Office.Interop.Excel.Workbook xlWorkBook = CallExcel.Workbooks.Add(misValue);
+                Microsoft.Office.Interop.Excel.Workbook xlWorkBook = xlApp.Workbooks.Add(misValue);
                 Microsoft.Office.Interop.Excel.Worksheet xlWorkSheet = xlWorkBook.Worksheets[1];
 
                 for (int i = 0; i < dt.Columns.Count; i++)
