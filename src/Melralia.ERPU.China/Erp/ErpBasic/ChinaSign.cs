@@ -17,9 +17,9 @@ namespace Melralia.ERPU.China
         public static string GetDocuNumber(string pageID, string yyyyMMdd, string employeeNo)
         {
             object[] inParams = new object[4] { Melralia.Common.Forms.Global.MainFrame.LoginInfo.CompanyCode, pageID, yyyyMMdd, employeeNo };
-            object[] outParams = new object[] { };
+            object[] outParams;
            
-            DataTable dt = DBHelper.GetDataTable("UP_MA_CN_SIGN_GET_DOCUNO", inParams, out outParams);
+            DBHelper.GetDataTable("UP_MA_CN_SIGN_GET_DOCUNO", inParams, out outParams);
 
             return outParams[0].ToString();
         }
