@@ -38,7 +38,7 @@ namespace Melralia.ERPU.China
         }
         #endregion
 
-        #region ◐ GetMenuEnvSet() : 메뉴에 대한 환경설정
+        #region ◐ GetEnvSetMenu() : 메뉴에 대한 환경설정
         /// <summary>
         /// 메뉴환경설정에 대한 정보
         /// </summary>
