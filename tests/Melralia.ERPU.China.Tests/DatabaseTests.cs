@@ -10,7 +10,7 @@ using Xunit;
 namespace Melralia.ERPU.China.Tests
 {
     /// <summary>
-    /// The database jobs against the SQL Server stand-in that stubs/start runs on 127.0.0.1:14330.
+    /// The calls that reach the database, against the SQL Server stand-in that stubs/start runs on 127.0.0.1:14330.
     /// </summary>
     public class DatabaseTests
     {
@@ -40,90 +40,90 @@ namespace Melralia.ERPU.China.Tests
         public void GetEnvSet_GivesTheStoredCode_Else000()
         {
             DataTable dt = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
-            dt.Rows.Add("1000", "J3", "002");
+            dt.Rows.Add("1000", "ENVSET", "002");
             Assert.True(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), Columns(dt)));
 
-            Assert.Equal("002", ChinaEnvSet.GetEnvSet("J3"));
-            Assert.Equal("000", ChinaEnvSet.GetEnvSet("J3_NONE"));
+            Assert.Equal("002", ChinaEnvSet.GetEnvSet("ENVSET"));
+            Assert.Equal("000", ChinaEnvSet.GetEnvSet("ENVSET_NONE"));
         }
 
         [Fact]
         public void GetEnvSetMenu_GivesTheStoredCode_Else000()
         {
-            DBHelper.GetDataTable("INSERT INTO MA_EXC_MENU (CD_COMPANY, ID_MENU, CD_TITLE, CD_EXC) VALUES ('1000', 'P_J4', 'J4', '003')");
+            DBHelper.GetDataTable("INSERT INTO MA_EXC_MENU (CD_COMPANY, ID_MENU, CD_TITLE, CD_EXC) VALUES ('1000', 'P_MENU', 'MENUSET', '003')");
 
-            Assert.Equal("003", ChinaEnvSet.GetEnvSetMenu("P_J4", "J4"));
-            Assert.Equal("000", ChinaEnvSet.GetEnvSetMenu("P_J4", "J4_NONE"));
+            Assert.Equal("003", ChinaEnvSet.GetEnvSetMenu("P_MENU", "MENUSET"));
+            Assert.Equal("000", ChinaEnvSet.GetEnvSetMenu("P_MENU", "MENUSET_NONE"));
         }
 
         [Fact]
         public void GetPageName_GivesTheNameInTheLanguage_ElseEmpty()
         {
-            DBHelper.GetDataTable("INSERT INTO MA_N_BASEMENU (ID_MENU, NM_KR, NM_US, NM_CH) VALUES ('P_J5', '결재', 'Sign', '审批')");
+            DBHelper.GetDataTable("INSERT INTO MA_N_BASEMENU (ID_MENU, NM_KR, NM_US, NM_CH) VALUES ('P_PAGE', '결재', 'Sign', '审批')");
 
-            Assert.Equal("审批", Page.GetPageName("P_J5", "CH"));
-            Assert.Equal("", Page.GetPageName("P_J5_NONE", "CH"));
+            Assert.Equal("审批", Page.GetPageName("P_PAGE", "CH"));
+            Assert.Equal("", Page.GetPageName("P_PAGE_NONE", "CH"));
         }
 
         [Fact]
         public void GetDocuNumber_GivesTheNextNumberOfTheDay()
         {
-            Assert.Equal("P_J6-20261211-001", ChinaSign.GetDocuNumber("P_J6", "20261211", "E001"));
-            Assert.Equal("P_J6-20261211-002", ChinaSign.GetDocuNumber("P_J6", "20261211", "E002"));
+            Assert.Equal("P_DOCU-20261211-001", ChinaSign.GetDocuNumber("P_DOCU", "20261211", "E001"));
+            Assert.Equal("P_DOCU-20261211-002", ChinaSign.GetDocuNumber("P_DOCU", "20261211", "E002"));
         }
 
         [Fact]
         public void GetDecision_IsTrueOnlyFor002()
         {
-            DBHelper.GetDataTable("INSERT INTO MA_CN_SIGN (CD_COMPANY, NO_EMP, SIGN_HR, SIGN_FI) VALUES ('1000', 'E_J7', '002', '001')");
+            DBHelper.GetDataTable("INSERT INTO MA_CN_SIGN (CD_COMPANY, NO_EMP, SIGN_HR, SIGN_FI) VALUES ('1000', 'E_SIGN', '002', '001')");
 
-            Assert.True(ChinaSign.GetDecision("E_J7", "HR"));
-            Assert.False(ChinaSign.GetDecision("E_J7", "FI"));
-            Assert.False(ChinaSign.GetDecision("E_J7_NONE", "HR"));
+            Assert.True(ChinaSign.GetDecision("E_SIGN", "HR"));
+            Assert.False(ChinaSign.GetDecision("E_SIGN", "FI"));
+            Assert.False(ChinaSign.GetDecision("E_NONE", "HR"));
         }
 
         [Fact]
         public void SaveBulkInsert_FalseForUnequalColumnsOrAFailingInsert_WhichLeavesNothing()
         {
             DataTable dt = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
-            dt.Rows.Add("1000", "J11", "001");
-            dt.Rows.Add("1000", "J11", "002");
+            dt.Rows.Add("1000", "INSERT_FAIL", "001");
+            dt.Rows.Add("1000", "INSERT_FAIL", "002");
 
             Assert.False(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), new[] { "CD_COMPANY", "EXC_TITLE" }));
             Assert.False(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), Columns(dt)));
-            Assert.Empty(DBHelper.GetDataTable("SELECT CD_EXC FROM MA_EXC WHERE EXC_TITLE = 'J11'").Rows);
+            Assert.Empty(DBHelper.GetDataTable("SELECT CD_EXC FROM MA_EXC WHERE EXC_TITLE = 'INSERT_FAIL'").Rows);
         }
 
         [Fact]
         public void SaveBulkInsert_SeveralTables_AllLandOrNone()
         {
             DataTable exc = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
-            exc.Rows.Add("1000", "J12", "001");
+            exc.Rows.Add("1000", "TABLES", "001");
             DataTable menu = Table("CD_COMPANY", "ID_MENU", "CD_TITLE", "CD_EXC");
-            menu.Rows.Add("1000", "P_J12", "J12", "002");
+            menu.Rows.Add("1000", "P_TABLES", "TABLES", "002");
             object[] columns = { Columns(exc), Columns(menu) };
 
             Assert.True(SaveBulk.SaveBulkInsert(new[] { "MA_EXC", "MA_EXC_MENU" }, new[] { exc, menu }, columns, columns));
-            Assert.Equal("001", ChinaEnvSet.GetEnvSet("J12"));
-            Assert.Equal("002", ChinaEnvSet.GetEnvSetMenu("P_J12", "J12"));
+            Assert.Equal("001", ChinaEnvSet.GetEnvSet("TABLES"));
+            Assert.Equal("002", ChinaEnvSet.GetEnvSetMenu("P_TABLES", "TABLES"));
 
             // the menu row is a duplicate key now: the new MA_EXC row is rolled back with it
-            exc.Rows[0]["EXC_TITLE"] = "J12_AGAIN";
+            exc.Rows[0]["EXC_TITLE"] = "TABLES_AGAIN";
             Assert.False(SaveBulk.SaveBulkInsert(new[] { "MA_EXC", "MA_EXC_MENU" }, new[] { exc, menu }, columns, columns));
-            Assert.Equal("000", ChinaEnvSet.GetEnvSet("J12_AGAIN"));
+            Assert.Equal("000", ChinaEnvSet.GetEnvSet("TABLES_AGAIN"));
         }
 
         [Fact]
         public void SaveUseBulk_AppliesAddedModifiedAndDeletedRows_StampedFromTheLogin()
         {
             DataTable dt = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
-            dt.Rows.Add("1000", "J13_A", "001");
-            dt.Rows.Add("1000", "J13_B", "001");
+            dt.Rows.Add("1000", "USEBULK_A", "001");
+            dt.Rows.Add("1000", "USEBULK_B", "001");
             Assert.True(SaveBulk.SaveBulkInsert("MA_EXC", dt, Columns(dt), Columns(dt)));
             dt.AcceptChanges();
             dt.Rows[0]["CD_EXC"] = "002";
             dt.Rows[1].Delete();
-            dt.Rows.Add("9999", "J13_C", "003");
+            dt.Rows.Add("9999", "USEBULK_C", "003");
 
             SaveBulkModelCollection models = new SaveBulkModelCollection();
             models.Add(new SaveBulkModel
@@ -137,8 +137,8 @@ namespace Melralia.ERPU.China.Tests
             });
             Assert.True(SaveBulk.SaveUseBulk(models));
 
-            DataTable saved = DBHelper.GetDataTable("SELECT * FROM MA_EXC WHERE EXC_TITLE LIKE 'J13%' ORDER BY EXC_TITLE");
-            Assert.Equal(new[] { "1000,J13_A,002", "1000,J13_C,003" }, saved.Rows.Cast<DataRow>().Select(r => r["CD_COMPANY"] + "," + r["EXC_TITLE"] + "," + r["CD_EXC"]));
+            DataTable saved = DBHelper.GetDataTable("SELECT * FROM MA_EXC WHERE EXC_TITLE LIKE 'USEBULK%' ORDER BY EXC_TITLE");
+            Assert.Equal(new[] { "1000,USEBULK_A,002", "1000,USEBULK_C,003" }, saved.Rows.Cast<DataRow>().Select(r => r["CD_COMPANY"] + "," + r["EXC_TITLE"] + "," + r["CD_EXC"]));
             Assert.Equal("TESTER", saved.Rows[0]["ID_UPDATE"]);
             Assert.Equal(14, D.GetString(saved.Rows[0]["DTS_UPDATE"]).Length);
             Assert.Equal("TESTER", saved.Rows[1]["ID_INSERT"]);
@@ -148,7 +148,7 @@ namespace Melralia.ERPU.China.Tests
         [Fact]
         public async Task SaveUseBulk_TwoClientsUpdatingAtOnce_NeitherWaitsForTheOther()
         {
-            DBHelper.GetDataTable("INSERT INTO MA_EXC (CD_COMPANY, EXC_TITLE, CD_EXC) VALUES ('1000', 'J13_LOCKED', '001'), ('1000', 'J13_FREE', '001')");
+            DBHelper.GetDataTable("INSERT INTO MA_EXC (CD_COMPANY, EXC_TITLE, CD_EXC) VALUES ('1000', 'CONCURRENT_LOCKED', '001'), ('1000', 'CONCURRENT_FREE', '001')");
             SaveBulkModelCollection Update(string title)
             {
                 DataTable dt = Table("CD_COMPANY", "EXC_TITLE", "CD_EXC");
@@ -164,20 +164,20 @@ namespace Melralia.ERPU.China.Tests
             {
                 other.Open();
                 SqlTransaction locking = other.BeginTransaction();
-                new SqlCommand("UPDATE MA_EXC SET CD_EXC = '001' WHERE EXC_TITLE = 'J13_LOCKED'", other, locking).ExecuteNonQuery();
+                new SqlCommand("UPDATE MA_EXC SET CD_EXC = '001' WHERE EXC_TITLE = 'CONCURRENT_LOCKED'", other, locking).ExecuteNonQuery();
 
                 // the first save waits for the locked row, in the middle of its transaction (the stand-in's PostgreSQL shows it waiting)
-                Task<bool> first = Task.Run(() => SaveBulk.SaveUseBulk(Update("J13_LOCKED")));
+                Task<bool> first = Task.Run(() => SaveBulk.SaveUseBulk(Update("CONCURRENT_LOCKED")));
                 while (!first.IsCompleted && DBHelper.GetDataTable("SELECT 1 FROM pg_stat_activity WHERE wait_event_type = 'Lock'").Rows.Count == 0)
                     Thread.Sleep(50);
-                Task<bool> second = Task.Run(() => SaveBulk.SaveUseBulk(Update("J13_FREE")));
+                Task<bool> second = Task.Run(() => SaveBulk.SaveUseBulk(Update("CONCURRENT_FREE")));
                 bool secondDone = await Task.WhenAny(second, Task.Delay(5000)) == second;
                 locking.Rollback();
 
                 Assert.True(secondDone);
                 Assert.True(await first && await second);
             }
-            Assert.Equal(2, DBHelper.GetDataTable("SELECT 1 FROM MA_EXC WHERE EXC_TITLE IN ('J13_LOCKED', 'J13_FREE') AND CD_EXC = '002'").Rows.Count);
+            Assert.Equal(2, DBHelper.GetDataTable("SELECT 1 FROM MA_EXC WHERE EXC_TITLE IN ('CONCURRENT_LOCKED', 'CONCURRENT_FREE') AND CD_EXC = '002'").Rows.Count);
         }
     }
 }
